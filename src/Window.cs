@@ -19,6 +19,8 @@ using Properties = LED.Control.Properties;
 
 namespace Sysaza.Demo
 {
+    public delegate void ApplyEventHandler(object sender, EventArgs e);
+
     public partial class Window : System.Windows.Window
     {
         #region Eventhandler members
@@ -47,6 +49,30 @@ namespace Sysaza.Demo
         private delegate void DelegateStopPerfmormClick();
         private delegate void UpdateUiTextDelegate(string text);
 
+        public Window()
+        {
+            InitializeComponent();
+
+            currentSerial = new SerialPort();
+            ScanSerialPort(currentSerial, port_combobox);
+            port_combobox.SelectedIndex = Properties.Settings.Default.COM_port;
+
+            // The index of each name is the number set_effect_SelectionChanged sends as "m n".
+            ledEffects = new string[] { "Static", "Rainbow", "Breathing", "Color wipe", "Theater chase", "Strobe", "Fire" };
+            foreach (string effect in ledEffects)
+            {
+                set_effect.Items.Add(effect);
+            }
+
+            m_DelegateAddToList = new DelegateAddToList(AddToList);
+            m_DelegateStopPerfmormClick = new DelegateStopPerfmormClick(() => stop_button_Click(stop_button, null));
+
+            t = new Thread(ReceiveThread);
+            t.Start();
+
+            // ColorHex_TextChanged loads the saved colour into the picker, as it does on Connect.
+            ColorHex.Text = "#" + Properties.Settings.Default.SetColor;
+        }
 
         private void LanguageChanged(Object sender, EventArgs e)
         {
@@ -108,6 +134,10 @@ namespace Sysaza.Demo
 
             reciveLine = " ";
 
+            // ReadLine splits on "\n" only, so a trailing "\r" from the board must be removed
+            // before the reply is tested below.
+            msg = Regex.Replace(msg, @"\r", "");
+
             // Replies are split on spaces. Any reply without a second token makes the [1] index
             // throw. This happens for anything other than "fc", and the throw reaches the
             // dispatcher from the receive thread.
@@ -162,10 +192,6 @@ namespace Sysaza.Demo
                 temp = "Mode set: " + msg;
                 reciveLine = "m " + msg.Split(' ')[1];
             }
-
-            // ReadLine splits on "\n" only, so a trailing "\r" from the board must be removed
-            // before comparing.
-            reciveLine = Regex.Replace(reciveLine, @"\r", "");
 
             // Each reply from the board is rebuilt into the same text as the last command sent,
             // then compared with it. A mismatch means the board did not apply that command, so it
@@ -225,7 +251,7 @@ namespace Sysaza.Demo
                     stop_button.IsEnabled = true;
                     Save_button.IsEnabled = true;
 
-                    status_msg.Foreground = Brushes.White;
+                    status_msg.Foreground = Brushes.Black;
                     status_msg.Text = "Connected";
                     Properties.Settings.Default.COM_port = port_combobox.SelectedIndex;
 
@@ -658,11 +684,11 @@ namespace Sysaza.Demo
                 return;
             }
             // Invalid input is filtered and written back, which raises TextChanged again and
-            // processes the cleaned text. FilterByRegex checks each single character against an
-            // anchored pattern that needs a leading "#", so every character except "#" fails it.
+            // processes the cleaned text. FilterByRegex checks each single character, so only
+            // characters that are neither "#" nor hex digits are removed.
             if (!String.IsNullOrEmpty(textbox.Text) && !Regex.IsMatch(textbox.Text,@"^#([a-fA-F0-9]{0,6})$"))
             {
-                textbox.Text = FilterByRegex(textbox.Text, @"^#([a-fA-F0-9]{0,6})$");
+                textbox.Text = FilterByRegex(textbox.Text, @"^[#a-fA-F0-9]$");
                 textbox.CaretIndex = textbox.Text.Length;
                 return;
             }

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace LED.Control
+{
+    public partial class Settings : Window
+    {
+        public Settings()
+        {
+            InitializeComponent();
+        }
+    }
+}
