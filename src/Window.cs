@@ -131,6 +131,7 @@ namespace Sysaza.Demo
         {
             string temp = " ";
             int speed = 0;
+            int step = 0;
 
             reciveLine = " ";
 
@@ -159,24 +160,28 @@ namespace Sysaza.Demo
                 reciveLine = msg;
             }
             // The board echoes speed as the raw delay value, so subtracting it from the same base
-            // used in set_speed_ValueChanged turns it back into a readable number. This only holds
-            // if these bases stay identical to the ones in set_speed_ValueChanged.
+            // and dividing by the same step used in set_speed_ValueChanged turns it back into the
+            // slider value. This only holds if these bases and steps stay identical to the ones in
+            // set_speed_ValueChanged.
             if (msg.Split(' ')[0] == "s")
             {
                 if (Properties.Settings.Default.MaxSpeed == 10)
                 {
                     speed = 16500;
+                    step = 1500;
                 }
                 else if (Properties.Settings.Default.MaxSpeed == 25)
                 {
                     speed = 15600;
+                    step = 600;
                 }
                 else
                 {
                     speed = 15300;
+                    step = 300;
                 }
 
-                speed -= Convert.ToInt32(msg.Split(' ')[1]);
+                speed = (speed - Convert.ToInt32(msg.Split(' ')[1])) / step;
                 temp = "Speed set to " + speed.ToString();
                 reciveLine = msg;
             }
@@ -662,9 +667,10 @@ namespace Sysaza.Demo
                     textbox.CaretIndex = textbox.Text.Length;
                     return;
                 }
-                int i = int.Parse(textbox.Text);
-                // Values are clamped to 255, the largest byte channel value.
-                if (i > 255)
+                int i;
+                // Values are clamped to 255, the largest byte channel value, and so are digit
+                // strings too long for an int.
+                if (!int.TryParse(textbox.Text, out i) || i > 255)
                 {
                     textbox.Text = "255";
                     textbox.CaretIndex = textbox.Text.Length;
@@ -783,7 +789,7 @@ namespace Sysaza.Demo
         private void ShowWindow(string className)
         {
             bool exists = false;
-            System.Windows.Window thisWindow = new System.Windows.Window();
+            System.Windows.Window thisWindow = null;
             try
             {
                 foreach (System.Windows.Window window in Application.Current.Windows)
