@@ -29,7 +29,7 @@ namespace Sysaza.Demo
 
         #region Classwide private members
 
-        private string color_hex, sendLine, reciveLine;
+        private string color_hex, sendLine, receiveLine;
         private SerialPort currentSerial;
         private const string TERM_CHAR = "\n";
         private ColorHSB colorHSB;
@@ -41,12 +41,12 @@ namespace Sysaza.Demo
         private Thread t;
         private ManualResetEvent runThread = new ManualResetEvent(false);
         private DelegateAddToList m_DelegateAddToList;
-        private DelegateStopPerfmormClick m_DelegateStopPerfmormClick;
+        private DelegateStopPerformClick m_DelegateStopPerformClick;
         private Window _window;
         #endregion
 
         private delegate void DelegateAddToList(string msg);
-        private delegate void DelegateStopPerfmormClick();
+        private delegate void DelegateStopPerformClick();
         private delegate void UpdateUiTextDelegate(string text);
 
         public Window()
@@ -65,7 +65,7 @@ namespace Sysaza.Demo
             }
 
             m_DelegateAddToList = new DelegateAddToList(AddToList);
-            m_DelegateStopPerfmormClick = new DelegateStopPerfmormClick(() => stop_button_Click(stop_button, null));
+            m_DelegateStopPerformClick = new DelegateStopPerformClick(() => stop_button_Click(stop_button, null));
 
             t = new Thread(ReceiveThread);
             t.Start();
@@ -110,7 +110,7 @@ namespace Sysaza.Demo
                         {
                             // Handlers run on the UI thread because serial reads happen on this
                             // worker thread and WPF controls are bound to the UI thread.
-                            this.Dispatcher.Invoke(m_DelegateStopPerfmormClick);
+                            this.Dispatcher.Invoke(m_DelegateStopPerformClick);
                         }
                         catch
                         {
@@ -133,7 +133,7 @@ namespace Sysaza.Demo
             int speed = 0;
             int step = 0;
 
-            reciveLine = " ";
+            receiveLine = " ";
 
             // ReadLine splits on "\n" only, so a trailing "\r" from the board must be removed
             // before the reply is tested below.
@@ -147,17 +147,17 @@ namespace Sysaza.Demo
                 // The board echoes the colour with a two-character prefix before the hex digits,
                 // which is stripped here. Example: "c 0xFF0000" gives "FF0000".
                 temp = "Color set #" + msg.Split(' ')[1].Remove(0, 2);
-                reciveLine = "c 0x" + msg.Split(' ')[1].Remove(0, 2);
+                receiveLine = "c 0x" + msg.Split(' ')[1].Remove(0, 2);
             }
             if (msg.Split(' ')[0] == "b")
             {
                 temp = "Brightness set to " + msg.Split(' ')[1];
-                reciveLine = msg;
+                receiveLine = msg;
             }
             if (msg.Split(' ')[0] == "fc")
             {
                 temp = "Default values saved";
-                reciveLine = msg;
+                receiveLine = msg;
             }
             // The board echoes speed as the raw delay value, so subtracting it from the same base
             // and dividing by the same step used in set_speed_ValueChanged turns it back into the
@@ -183,7 +183,7 @@ namespace Sysaza.Demo
 
                 speed = (speed - Convert.ToInt32(msg.Split(' ')[1])) / step;
                 temp = "Speed set to " + speed.ToString();
-                reciveLine = msg;
+                receiveLine = msg;
             }
             
             // Anything that is not c, b, s or fc is taken to be the firmware's echo of an effect
@@ -195,14 +195,14 @@ namespace Sysaza.Demo
                 )
             {
                 temp = "Mode set: " + msg;
-                reciveLine = "m " + msg.Split(' ')[1];
+                receiveLine = "m " + msg.Split(' ')[1];
             }
 
             // Each reply from the board is rebuilt into the same text as the last command sent,
             // then compared with it. A mismatch means the board did not apply that command, so it
             // is sent again. Any change to a command format must be mirrored in both places, or
             // every reply will look wrong.
-            if (reciveLine != sendLine)
+            if (receiveLine != sendLine)
             {
                 currentSerial.WriteLine(sendLine);
             }
