@@ -92,7 +92,7 @@ namespace Sysaza.Demo
             while (true)
             {
                 // Waits with no timeout. Only start_button_Click calls Set to release it.
-                runThread.WaitOne(-1);
+                runThread.WaitOne(Timeout.Infinite);
 
                 while (true)
                 {
@@ -453,8 +453,7 @@ namespace Sysaza.Demo
 
         public Brush GetBrush()
         {
-            SolidColorBrush brush = new SolidColorBrush(selectedColor);
-            return brush;
+            return new SolidColorBrush(selectedColor);
         }
 
         public Color GetColor()
@@ -850,7 +849,7 @@ namespace Sysaza.Demo
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Error Occured While Showing Window.\n" + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                MessageBox.Show("Error Occured While Showing Window.\n" + ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             
         }
@@ -864,8 +863,7 @@ namespace Sysaza.Demo
                 // window is restored.
                 if (WindowState.Minimized == WindowState)
                 {
-                    int length = OwnedWindows.Count;
-                    childWindows = new System.Windows.Window[length];
+                    childWindows = new System.Windows.Window[OwnedWindows.Count];
                     for (int i = 0; i < OwnedWindows.Count; i++)
                     {
                         childWindows[i] = OwnedWindows[i];
@@ -885,7 +883,7 @@ namespace Sysaza.Demo
             }
             catch
             {
-                System.Windows.MessageBox.Show("Unknown problem occured while dashboard was changing state.", "Example Corp", MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                System.Windows.MessageBox.Show("Unknown problem occured while dashboard was changing state.", "Example Corp", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
         }
